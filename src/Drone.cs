@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zenmetor.SoundManager;
+using Glu.SoundManager;
 using UnityEngine;
 
 public class Drone : Character, IShooter

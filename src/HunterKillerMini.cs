@@ -718,7 +718,7 @@ public class HunterKillerMini : Character, IShooter
 			return target.PartialHeight(Util.PingPong(UnityEngine.Time.time, 6f, 0.5f, 0.85f, true));
 		}
 		// With no target, the drone aims 0.9 m above the side's fighting position.
-		return Scene.Mission.FightingPos(this.IsEnemy() ? Mission1.CoverFilter.AI : Mission1.CoverFilter.Player) + Vector3.up * 0.9f;
+		return Scene.Mission.FightingPos(this.IsEnemy() ? Mission.CoverFilter.Enemy : Mission.CoverFilter.Player) + Vector3.up * 0.9f;
 	}
 
 	private Character GetTarget()
@@ -797,7 +797,7 @@ public class HunterKillerMini : Character, IShooter
 	private bool IsWithinShooting(Vector3 position)
 	{
 		Vector3 translation = 1.5f * Vector3.up;
-		foreach (PlayerCover playerCover in Singleton<MissionManager>.Instance.CurrentSceneInfo.GetCovers(Mission1.CoverFilter.Player))
+		foreach (PlayerCover playerCover in Singleton<MissionManager>.Instance.CurrentSceneInfo.GetCovers(Mission.CoverFilter.Player))
 		{
 			// Every player cover must see the position within its yaw limits and the camera pitch
 			// limits, with 5 degrees of margin. Any one failure rejects it.

@@ -1,0 +1,6 @@
+/// <summary>
+/// A cover on the enemies' side.
+/// </summary>
+public class EnemyCover : Cover
+{
+}

@@ -1,0 +1,4 @@
+public static class UpgradeTreeData
+{
+    public enum UpgradeType { Scan, Health, TapToFire }
+}
