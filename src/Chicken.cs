@@ -80,6 +80,9 @@ public class Chicken : Character, IShooter {
     _minAbsAngleToAutorotate = float.PositiveInfinity;
 
     _movementType = MovementType.AgentAnimator;
+    places = UnityEngine.Object.FindObjectsOfType<ChickenPlace>().ToList();
+    leftFoot = Util.FindChildInHierarchy(gameObject, "LeftFoot").transform;
+    rightFoot = Util.FindChildInHierarchy(gameObject, "RightFoot").transform;
 
     // Walked in order and the first match wins with IsSubclassOf. Sleeping and WakingUp derive
     // from Staying, so they must come before it; Waiting, PreShoot, Shoot and PostShoot fall
@@ -121,6 +124,8 @@ public class Chicken : Character, IShooter {
     
     Util.MoveToLocal(Util.SetParent(new GameObject("LampGlowPos"), Util.FindChildInHierarchy(gameObject, "Point021")), new Vector3(0.2f, -1f, 0.3f), Quaternion.Euler(90, 0, 0));
     Util.MoveToLocal(Util.SetParent(new GameObject("LampGlowPos"), Util.FindChildInHierarchy(gameObject, "Point021")), new Vector3(-0.2f, -1f, 0.3f), Quaternion.Euler(90, 0, 0));
+    // Lamps stay dark until the robot wakes.
+    EnableLamps(false);
 
     // Starts asleep for 1 s, wakes for 3 s (lamps turn on when WakingUp is left), then enters the
     // Waiting decision loop.
@@ -143,9 +148,6 @@ public class Chicken : Character, IShooter {
     _laserGunR = Visual.CreateLaser(laserRightGunObj, Color.red, false);
     _laserGunR.barrel = laserRightGunObj.transform;
     _laserGunR.renderer.material.mainTexture = laserRedTrail;
-
-    // Lamps stay dark until the robot wakes.
-    EnableLamps(false);
   }
 
   protected override void PostInit() {
@@ -278,7 +280,7 @@ public class Chicken : Character, IShooter {
     }
 
     // choose what to do & where to move
-    if (state is Waiting && places == null)
+    if (state is Waiting && place == null)
     {
       if (places.Any())
       {
