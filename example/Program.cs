@@ -27,6 +27,7 @@ public static class Program
             new Hive.EnemyInfo { enemy = "HunterKillerMini", firstPen = PenLeft },
             new Hive.EnemyInfo { enemy = "Drone", spawn = FriendSpawn, friend = true });
         scene.WarStateEnabled = true;
+        scene.GetComponent<Mission>().EnemyAccuracyModifier = 0.9f;
 
         var names = new Dictionary<Character, string>();
         var states = new Dictionary<Character, Type>();
@@ -35,7 +36,8 @@ public static class Program
         for (var frame = 0; frame * Step < seconds; frame++)
         {
             Engine.Frame(Step);
-            if (scene.Hive == null) continue;
+            if (frame == 0) global::Main.Instance.Events.onStageCompleted += stage => Print("stage " + stage + " completed");
+            PlayThePlayer(scene, frame);
             foreach (var c in scene.Hive.characters)
             {
                 if (!names.ContainsKey(c))
@@ -65,6 +67,30 @@ public static class Program
             }
         }
         Print("the player's health: " + scene.Hive.player.health);
+    }
+
+    /// <summary>
+    /// The player's input, which these scripts do not hold: an EMP hit on the hunter-killer at
+    /// 40 s, and from 60 s on, twice a second, a shot at each enemy's weak spot, scanned first.
+    /// </summary>
+    private static void PlayThePlayer(Scene scene, int frame)
+    {
+        var player = scene.Hive.player;
+        if (frame == (int)(40 / Step))
+        {
+            Print("the player's EMP hits the hunter-killer");
+            foreach (var hunter in scene.Hive.characters.OfType<HunterKillerMini>().ToList())
+            {
+                hunter.Damage(new DamageInfo { damage = 1, killer = player, stunned = true, stunTime = 2 });
+            }
+        }
+        if (frame < (int)(60 / Step) || frame % 15 != 0) return;
+        foreach (var enemy in scene.Enemies.ToList())
+        {
+            enemy.Scan(2);
+            var spot = enemy.GetWeakSpot();
+            enemy.Damage(new HitInfo { damage = 5, killer = player, hitObject = spot.gameObject, hitPoint = spot.bounds.center, weakSpotDistance = 0.2f });
+        }
     }
 
     /// <summary>
@@ -106,7 +132,6 @@ public static class Program
         new GameObject("Main").AddComponent<Main>();
         var sceneObject = new GameObject("Scene");
         var mission = sceneObject.AddComponent<Mission>();
-        mission.EnemyAccuracyModifier = 0.9f;
         mission.enemies.AddRange(enemies);
         return sceneObject.AddComponent<Scene>();
     }

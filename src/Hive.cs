@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// The mission's characters: spawns the enemies stage by stage, updates every character each
 /// frame, removes the dead and tells when a stage is completed. It plans how much damage each
-/// character may deal (its dps over time, less what its hits have dealt) and knows who is aiming
+/// character may deal (its dps over time, less what its volleys have taken) and knows who is aiming
 /// at the player.
 /// </summary>
 public class Hive

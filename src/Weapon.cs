@@ -3,14 +3,15 @@ using UnityEngine;
 /// <summary>
 /// A gun on a character: fires at its data's rate while its owner is actually shooting, from the
 /// owner's muzzle toward where the owner shoots, and deals the damage planned for the volley to
-/// what each shot meets. A weapon with a Launcher fires the launcher's rockets instead.
+/// what each shot meets. The plan is taken, and spent from the owner's plannedDamage, as the
+/// volley starts. A weapon with a Launcher fires the launcher's rockets instead.
 /// </summary>
 public class Weapon : MonoBehaviour
 {
     public WeaponData data;
     public float missionspecificAccuracyMod = 1;
     public float plannedDamage;
-    private float _dealt;
+    private float _volleyDamage;
     private IShooter _owner;
     private bool _shooting;
     private float _nextShot;
@@ -36,7 +37,9 @@ public class Weapon : MonoBehaviour
         if (!_shooting)
         {
             _shooting = true;
-            _dealt = 0;
+            _volleyDamage = plannedDamage;
+            var shooter = _owner as Character;
+            if (shooter != null) shooter.plannedDamage -= plannedDamage;
             _nextShot = Time.time;
         }
         for (; _nextShot <= Time.time; _nextShot += 1 / data.rate)
@@ -55,9 +58,9 @@ public class Weapon : MonoBehaviour
         }
         else
         {
-            damage = Mathf.Min(data.damage, plannedDamage - _dealt);
+            damage = Mathf.Min(data.damage, _volleyDamage);
             if (damage <= 0) return;
-            _dealt += damage;
+            _volleyDamage -= damage;
         }
         var muzzle = _owner.GetMuzzle(this, _barrel++ % 2).position;
         var to = _owner.ShootingTo();
