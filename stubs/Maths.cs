@@ -7,157 +7,68 @@ namespace UnityEngine
 {
     public struct Vector2
     {
-        public float x;
-        public float y;
+        public float x, y;
 
-        public Vector2(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-        }
-
-        public static Vector2 zero => new Vector2(0, 0);
-        public float magnitude => (float)Math.Sqrt(x * x + y * y);
-
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
+        public Vector2(float x, float y) => (this.x, this.y) = (x, y);
     }
 
     public struct Vector3
     {
-        public float x;
-        public float y;
-        public float z;
+        public float x, y, z;
 
-        public Vector3(float x, float y, float z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-        }
-
-        public Vector3(float x, float y) : this(x, y, 0)
-        {
-        }
+        public Vector3(float x, float y, float z = 0) => (this.x, this.y, this.z) = (x, y, z);
 
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 up => new Vector3(0, 1, 0);
-        public static Vector3 down => new Vector3(0, -1, 0);
         public static Vector3 forward => new Vector3(0, 0, 1);
-        public static Vector3 back => new Vector3(0, 0, -1);
         public static Vector3 right => new Vector3(1, 0, 0);
-        public static Vector3 left => new Vector3(-1, 0, 0);
 
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => (float)Math.Sqrt(sqrMagnitude);
-
-        public Vector3 normalized
-        {
-            get
-            {
-                float m = magnitude;
-                return m > 1e-5f ? this / m : zero;
-            }
-        }
+        public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
-
-        public static Vector3 Cross(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        }
-
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
+        public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
         public static float Angle(Vector3 from, Vector3 to)
         {
             float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < 1e-15f)
-            {
-                return 0;
-            }
-            float cos = Mathf.Clamp(Dot(from, to) / denominator, -1, 1);
-            return (float)Math.Acos(cos) * Mathf.Rad2Deg;
+            return denominator < 1e-15f ? 0 : (float)Math.Acos(Mathf.Clamp(Dot(from, to) / denominator, -1, 1)) * Mathf.Rad2Deg;
         }
 
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
             Vector3 diff = target - current;
             float distance = diff.magnitude;
-            if (distance <= maxDistanceDelta || distance == 0)
-            {
-                return target;
-            }
-            return current + diff / distance * maxDistanceDelta;
+            return distance <= maxDistanceDelta || distance == 0 ? target : current + diff / distance * maxDistanceDelta;
         }
 
-        public static Vector3 ClampMagnitude(Vector3 v, float maxLength)
-        {
-            return v.sqrMagnitude > maxLength * maxLength ? v.normalized * maxLength : v;
-        }
-
-        public static Vector3 Project(Vector3 v, Vector3 onNormal)
-        {
-            float sqr = onNormal.sqrMagnitude;
-            return sqr < 1e-15f ? zero : onNormal * (Dot(v, onNormal) / sqr);
-        }
-
-        public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-
-        internal static Vector3 Min(Vector3 a, Vector3 b)
-        {
-            return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
-        }
-
-        internal static Vector3 Max(Vector3 a, Vector3 b)
-        {
-            return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
-        }
-
+        internal static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
+        internal static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
         internal float this[int i] => i == 0 ? x : i == 1 ? y : z;
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
+        public static Vector3 operator *(float d, Vector3 a) => a * d;
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
         public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 
-        public override bool Equals(object other)
-        {
-            return other is Vector3 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z);
-        }
-
+        public override bool Equals(object other) => other is Vector3 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z);
         public override int GetHashCode() => HashCode.Combine(x, y, z);
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
-        }
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
     }
 
     public struct Quaternion
     {
-        public float x;
-        public float y;
-        public float z;
-        public float w;
+        public float x, y, z, w;
 
-        public Quaternion(float x, float y, float z, float w)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = w;
-        }
+        public Quaternion(float x, float y, float z, float w) => (this.x, this.y, this.z, this.w) = (x, y, z, w);
 
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
@@ -173,11 +84,7 @@ namespace UnityEngine
             return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
         }
 
-        public static Quaternion Euler(float x, float y, float z)
-        {
-            return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-        }
-
+        public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
         public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
         public Vector3 eulerAngles
@@ -185,28 +92,13 @@ namespace UnityEngine
             get
             {
                 // Rotation matrix elements of R = Ry * Rx * Rz.
-                float m12 = 2 * (y * z - x * w);
-                float m02 = 2 * (x * z + y * w);
-                float m22 = 1 - 2 * (x * x + y * y);
-                float m10 = 2 * (x * y + z * w);
-                float m11 = 1 - 2 * (x * x + z * z);
-                float m00 = 1 - 2 * (y * y + z * z);
-                float m20 = 2 * (x * z - y * w);
+                float m12 = 2 * (y * z - x * w), m02 = 2 * (x * z + y * w), m22 = 1 - 2 * (x * x + y * y);
+                float m10 = 2 * (x * y + z * w), m11 = 1 - 2 * (x * x + z * z), m00 = 1 - 2 * (y * y + z * z), m20 = 2 * (x * z - y * w);
                 float sinX = Mathf.Clamp(-m12, -1, 1);
-                float ex = (float)Math.Asin(sinX);
-                float ey;
-                float ez;
-                if (Math.Abs(sinX) < 0.99999f)
-                {
-                    ey = (float)Math.Atan2(m02, m22);
-                    ez = (float)Math.Atan2(m10, m11);
-                }
-                else
-                {
-                    ey = (float)Math.Atan2(-m20, m00);
-                    ez = 0;
-                }
-                return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
+                bool free = Math.Abs(sinX) < 0.99999f;
+                float ey = (float)(free ? Math.Atan2(m02, m22) : Math.Atan2(-m20, m00));
+                float ez = free ? (float)Math.Atan2(m10, m11) : 0;
+                return new Vector3(Wrap((float)Math.Asin(sinX) * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
             }
         }
 
@@ -266,23 +158,15 @@ namespace UnityEngine
         {
             Vector3 a = fromDirection.normalized;
             Vector3 b = toDirection.normalized;
-            if (a.sqrMagnitude == 0 || b.sqrMagnitude == 0)
-            {
-                return identity;
-            }
             float d = Vector3.Dot(a, b);
-            if (d >= 1 - 1e-6f)
+            if (a.sqrMagnitude == 0 || b.sqrMagnitude == 0 || d >= 1 - 1e-6f)
             {
                 return identity;
             }
             if (d <= -1 + 1e-6f)
             {
                 Vector3 axis = Vector3.Cross(a, Vector3.right);
-                if (axis.sqrMagnitude < 1e-6f)
-                {
-                    axis = Vector3.Cross(a, Vector3.up);
-                }
-                return AngleAxis(180, axis);
+                return AngleAxis(180, axis.sqrMagnitude < 1e-6f ? Vector3.Cross(a, Vector3.up) : axis);
             }
             Vector3 c = Vector3.Cross(a, b);
             return new Quaternion(c.x, c.y, c.z, 1 + d).Normalized();
@@ -290,7 +174,7 @@ namespace UnityEngine
 
         public static Quaternion Inverse(Quaternion q)
         {
-            float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
+            float n = Dot(q, q);
             return n == 0 ? identity : new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
 
@@ -311,14 +195,8 @@ namespace UnityEngine
                 b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
                 cos = -cos;
             }
-            float wa;
-            float wb;
-            if (cos > 0.9995f)
-            {
-                wa = 1 - t;
-                wb = t;
-            }
-            else
+            float wa = 1 - t, wb = t;
+            if (!(cos > 0.9995f))
             {
                 double theta = Math.Acos(cos);
                 double sin = Math.Sin(theta);
@@ -340,14 +218,11 @@ namespace UnityEngine
             return n < 1e-10f ? identity : new Quaternion(x / n, y / n, z / n, w / n);
         }
 
-        public static Quaternion operator *(Quaternion a, Quaternion b)
-        {
-            return new Quaternion(
-                a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
-                a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
-                a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
-                a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
-        }
+        public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
+            a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+            a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
+            a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
+            a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
 
         public static Vector3 operator *(Quaternion q, Vector3 v)
         {
@@ -357,103 +232,44 @@ namespace UnityEngine
             return v + q.w * t + Vector3.Cross(u, t);
         }
 
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
-        }
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
     }
 
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Infinity = float.PositiveInfinity;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Epsilon = float.Epsilon;
 
         public static float Abs(float f) => Math.Abs(f);
         public static int Abs(int i) => Math.Abs(i);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
-        public static float Tan(float f) => (float)Math.Tan(f);
-        public static float Asin(float f) => (float)Math.Asin(f);
-        public static float Acos(float f) => (float)Math.Acos(f);
-        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-        public static float Sqrt(float f) => (float)Math.Sqrt(f);
-        public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Sign(float f) => f >= 0 ? 1 : -1;
         public static float Min(float a, float b) => a < b ? a : b;
-        public static float Max(float a, float b) => a > b ? a : b;
-        public static int Min(int a, int b) => a < b ? a : b;
-        public static int Max(int a, int b) => a > b ? a : b;
-
-        public static float Min(params float[] values) => values.Length == 0 ? 0 : values.Min();
         public static float Max(params float[] values) => values.Length == 0 ? 0 : values.Max();
-
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-        public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => Clamp(value, 0, 1);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0;
-
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            return Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-        }
-
-        public static float DeltaAngle(float current, float target)
-        {
-            float delta = Repeat(target - current, 360);
-            return delta > 180 ? delta - 360 : delta;
-        }
+        public static float MoveTowards(float current, float target, float maxDelta) => Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
 
         public static float MoveTowardsAngle(float current, float target, float maxDelta)
         {
-            float delta = DeltaAngle(current, target);
-            if (-maxDelta < delta && delta < maxDelta)
-            {
-                return target;
-            }
-            return MoveTowards(current, current + delta, maxDelta);
+            float delta = Repeat(target - current, 360);
+            delta = delta > 180 ? delta - 360 : delta;
+            return -maxDelta < delta && delta < maxDelta ? target : MoveTowards(current, current + delta, maxDelta);
         }
 
-        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0, length);
-
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2);
-            return length - Math.Abs(t - length);
-        }
-
-        public static float Floor(float f) => (float)Math.Floor(f);
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
-        public static float Round(float f) => (float)Math.Round(f);
+        public static float Repeat(float t, float length) => Clamp(t - (float)Math.Floor(t / length) * length, 0, length);
+        public static float PingPong(float t, float length) => length - Math.Abs(Repeat(t, length * 2) - length);
         public static int RoundToInt(float f) => (int)Math.Round(f);
-
-        public static bool Approximately(float a, float b)
-        {
-            return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8);
-        }
     }
 
     public struct Color
     {
-        public float r;
-        public float g;
-        public float b;
-        public float a;
+        public float r, g, b, a;
 
-        public Color(float r, float g, float b, float a)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
-        }
-
-        public Color(float r, float g, float b) : this(r, g, b, 1)
-        {
-        }
+        public Color(float r, float g, float b, float a = 1) => (this.r, this.g, this.b, this.a) = (r, g, b, a);
 
         public static Color red => new Color(1, 0, 0);
         public static Color green => new Color(0, 1, 0);
@@ -461,16 +277,8 @@ namespace UnityEngine
         public static Color white => new Color(1, 1, 1);
         public static Color black => new Color(0, 0, 0);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f);
-        public static Color grey => gray;
         public static Color cyan => new Color(0, 1, 1);
         public static Color magenta => new Color(1, 0, 1);
-        public static Color yellow => new Color(1, 0.92156863f, 0.015686275f);
-        public static Color clear => new Color(0, 0, 0, 0);
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
-        }
     }
 
     public static class Random
@@ -478,25 +286,21 @@ namespace UnityEngine
         private static System.Random rng = new System.Random();
 
         public static void InitState(int seed) => rng = new System.Random(seed);
-
         public static float value => (float)(rng.Next() / (double)(int.MaxValue - 1));
-
         public static float Range(float min, float max) => min + (max - min) * value;
-
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
 
         public static Vector3 insideUnitSphere
         {
             get
             {
-                while (true)
+                Vector3 v;
+                do
                 {
-                    var v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                    if (v.sqrMagnitude <= 1)
-                    {
-                        return v;
-                    }
+                    v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
                 }
+                while (v.sqrMagnitude > 1);
+                return v;
             }
         }
 
@@ -504,14 +308,13 @@ namespace UnityEngine
         {
             get
             {
-                while (true)
+                Vector3 v;
+                do
                 {
-                    Vector3 v = insideUnitSphere;
-                    if (v.sqrMagnitude > 1e-4f)
-                    {
-                        return v.normalized;
-                    }
+                    v = insideUnitSphere;
                 }
+                while (v.sqrMagnitude <= 1e-4f);
+                return v.normalized;
             }
         }
 
@@ -519,71 +322,45 @@ namespace UnityEngine
         {
             get
             {
-                while (true)
+                Vector2 v;
+                do
                 {
-                    var v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-                    if (v.x * v.x + v.y * v.y <= 1)
-                    {
-                        return v;
-                    }
+                    v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
                 }
+                while (v.x * v.x + v.y * v.y > 1);
+                return v;
             }
         }
     }
 
     public struct Bounds
     {
-        public Vector3 center;
-        public Vector3 extents;
+        public Vector3 center, extents;
 
-        public Bounds(Vector3 center, Vector3 size)
-        {
-            this.center = center;
-            extents = size * 0.5f;
-        }
+        public Bounds(Vector3 center, Vector3 size) => (this.center, extents) = (center, size * 0.5f);
 
-        public Vector3 size
-        {
-            get => extents * 2;
-            set => extents = value * 0.5f;
-        }
-
+        public Vector3 size => extents * 2;
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
 
         public bool Contains(Vector3 p)
         {
-            Vector3 lo = min;
-            Vector3 hi = max;
+            Vector3 lo = min, hi = max;
             return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
         }
 
         public Vector3 ClosestPoint(Vector3 p) => Vector3.Max(min, Vector3.Min(max, p));
-
         public float SqrDistance(Vector3 p) => (ClosestPoint(p) - p).sqrMagnitude;
 
         public bool Intersects(Bounds other)
         {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            Vector3 olo = other.min;
-            Vector3 ohi = other.max;
+            Vector3 lo = min, hi = max, olo = other.min, ohi = other.max;
             return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
         }
 
         public void Encapsulate(Vector3 point)
         {
-            SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-        }
-
-        public void Encapsulate(Bounds other)
-        {
-            Encapsulate(other.min);
-            Encapsulate(other.max);
-        }
-
-        private void SetMinMax(Vector3 lo, Vector3 hi)
-        {
+            Vector3 lo = Vector3.Min(min, point), hi = Vector3.Max(max, point);
             extents = (hi - lo) * 0.5f;
             center = lo + extents;
         }
@@ -595,14 +372,11 @@ namespace UnityEngine
             {
                 return true;
             }
-            Vector3 lo = min;
-            Vector3 hi = max;
-            double tMin = double.NegativeInfinity;
-            double tMax = double.PositiveInfinity;
+            Vector3 lo = min, hi = max;
+            double tMin = double.NegativeInfinity, tMax = double.PositiveInfinity;
             for (int i = 0; i < 3; i++)
             {
-                double o = origin[i];
-                double d = direction[i];
+                double o = origin[i], d = direction[i];
                 if (Math.Abs(d) < 1e-12)
                 {
                     if (o < lo[i] || o > hi[i])
@@ -611,8 +385,7 @@ namespace UnityEngine
                     }
                     continue;
                 }
-                double t1 = (lo[i] - o) / d;
-                double t2 = (hi[i] - o) / d;
+                double t1 = (lo[i] - o) / d, t2 = (hi[i] - o) / d;
                 tMin = Math.Max(tMin, Math.Min(t1, t2));
                 tMax = Math.Min(tMax, Math.Max(t1, t2));
             }

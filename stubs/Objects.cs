@@ -12,35 +12,14 @@ namespace UnityEngine
 {
     public class Object
     {
-        private string objectName;
-        internal bool destroyed;
-        internal bool destroyPending;
+        internal bool destroyed, destroyPending;
 
-        public virtual string name
-        {
-            get => objectName;
-            set => objectName = value;
-        }
+        public virtual string name { get; set; }
 
         public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
-
-        public static bool operator ==(Object a, Object b)
-        {
-            if (ReferenceEquals(a, null))
-            {
-                return !b;
-            }
-            if (ReferenceEquals(b, null))
-            {
-                return !a;
-            }
-            return ReferenceEquals(a, b);
-        }
-
+        public static bool operator ==(Object a, Object b) => ReferenceEquals(a, null) ? !b : ReferenceEquals(b, null) ? !a : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
-
         public override bool Equals(object other) => ReferenceEquals(this, other);
-
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
 
         public static void Destroy(Object obj)
@@ -60,42 +39,17 @@ namespace UnityEngine
             Engine.pendingDestroy.Add(obj);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj is Transform)
-            {
-                return;
-            }
-            Engine.DestroyNow(obj);
-        }
-
-        internal virtual Object CloneObject()
+        internal Object CloneObject()
         {
             var copy = (Object)MemberwiseClone();
-            copy.destroyed = false;
-            copy.destroyPending = false;
+            copy.destroyed = copy.destroyPending = false;
             return copy;
         }
-
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 
         public static Object Instantiate(Object original)
         {
-            if (!original)
-            {
-                throw new ArgumentException("The Object you want to instantiate is null.");
-            }
-            if (original is GameObject go)
-            {
-                return Instantiate(original, go.transform.position, go.transform.rotation);
-            }
-            if (original is Component c)
-            {
-                return Instantiate(original, c.transform.position, c.transform.rotation);
-            }
-            Object copy = original.CloneObject();
-            copy.name = original.name + "(Clone)";
-            return copy;
+            Transform t = original ? (original as GameObject)?.transform ?? (original as Component)?.transform : null;
+            return Instantiate(original, t?.position ?? default, t?.rotation ?? default);
         }
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
@@ -107,7 +61,9 @@ namespace UnityEngine
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source is null)
             {
-                return Instantiate(original);
+                Object clone = original.CloneObject();
+                clone.name = original.name + "(Clone)";
+                return clone;
             }
             var map = new Dictionary<Component, Component>();
             GameObject copy = CloneHierarchy(source, null, map);
@@ -119,27 +75,18 @@ namespace UnityEngine
 
         private static GameObject CloneHierarchy(GameObject source, Transform parent, Dictionary<Component, Component> map)
         {
-            var copy = new GameObject(source.name, true);
-            copy.layer = source.layer;
-            copy.activeSelf = source.activeSelf;
+            var copy = new GameObject(source.name, true) { layer = source.layer, activeSelf = source.activeSelf };
             Transform t = copy.transform;
             t.localPosition = source.transform.localPosition;
             t.localRotation = source.transform.localRotation;
-            t.localScale = source.transform.localScale;
             map[source.transform] = t;
             if (parent is not null)
             {
                 t.SetParent(parent, false);
             }
-            foreach (Component c in source.components)
+            foreach (Component c in source.components.Where(c => c is not Transform))
             {
-                if (c is Transform)
-                {
-                    continue;
-                }
                 Component cc = c.CloneComponent();
-                cc.destroyed = false;
-                cc.destroyPending = false;
                 cc.gameObject = copy;
                 copy.components.Add(cc);
                 map[c] = cc;
@@ -154,12 +101,8 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var found = new List<T>();
-            foreach (GameObject go in Engine.scene)
+            foreach (GameObject go in Engine.scene.Where(g => !g.destroyed && g.activeInHierarchy))
             {
-                if (go.destroyed || !go.activeInHierarchy)
-                {
-                    continue;
-                }
                 if (go is T self)
                 {
                     found.Add(self);
@@ -168,14 +111,11 @@ namespace UnityEngine
             }
             return found.ToArray();
         }
-
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
     }
 
     public class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal readonly bool isScene;
 
         public GameObject() : this("New Game Object")
         {
@@ -188,7 +128,6 @@ namespace UnityEngine
         internal GameObject(string name, bool scene)
         {
             this.name = name;
-            isScene = scene;
             transform = new Transform { gameObject = this };
             components.Add(transform);
             if (scene)
@@ -200,19 +139,10 @@ namespace UnityEngine
         public Transform transform { get; }
         public int layer { get; set; }
         public bool activeSelf { get; internal set; } = true;
-
-        public bool activeInHierarchy
-        {
-            get
-            {
-                Transform p = transform.parent;
-                return activeSelf && (p is null || p.gameObject.activeInHierarchy);
-            }
-        }
+        public bool activeInHierarchy => activeSelf && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
+        public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
 
         public void SetActive(bool value) => activeSelf = value;
-
-        public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
 
         public T AddComponent<T>() where T : Component, new() => (T)AddComponent(typeof(T));
 
@@ -228,18 +158,7 @@ namespace UnityEngine
             return c;
         }
 
-        public T GetComponent<T>()
-        {
-            foreach (Component c in components)
-            {
-                if (c is T t)
-                {
-                    return t;
-                }
-            }
-            return default;
-        }
-
+        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
         public T GetComponentInChildren<T>()
@@ -248,20 +167,16 @@ namespace UnityEngine
             {
                 return default;
             }
-            T own = GetComponent<T>();
-            if (own != null)
-            {
-                return own;
-            }
+            T found = GetComponent<T>();
             foreach (Transform child in transform.children)
             {
-                T found = child.gameObject.GetComponentInChildren<T>();
                 if (found != null)
                 {
-                    return found;
+                    break;
                 }
+                found = child.gameObject.GetComponentInChildren<T>();
             }
-            return default;
+            return found;
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -287,12 +202,9 @@ namespace UnityEngine
         internal IEnumerable<GameObject> Hierarchy()
         {
             yield return this;
-            foreach (Transform child in transform.children.ToArray())
+            foreach (GameObject g in transform.children.ToArray().SelectMany(child => child.gameObject.Hierarchy()))
             {
-                foreach (GameObject g in child.gameObject.Hierarchy())
-                {
-                    yield return g;
-                }
+                yield return g;
             }
         }
     }
@@ -311,7 +223,6 @@ namespace UnityEngine
         public Collider collider => GetComponent<Collider>();
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
 
@@ -319,7 +230,7 @@ namespace UnityEngine
         {
         }
 
-        internal virtual Component CloneComponent() => (Component)MemberwiseClone();
+        internal virtual Component CloneComponent() => (Component)CloneObject();
     }
 
     public class Behaviour : Component
@@ -329,14 +240,12 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool awoken;
-        internal bool started;
+        internal bool awoken, started;
 
         internal override Component CloneComponent()
         {
             var copy = (MonoBehaviour)base.CloneComponent();
-            copy.awoken = false;
-            copy.started = false;
+            copy.awoken = copy.started = false;
             return copy;
         }
     }
@@ -348,7 +257,6 @@ namespace UnityEngine
 
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
-        public Vector3 localScale { get; set; } = Vector3.one;
 
         public Vector3 position
         {
@@ -399,50 +307,13 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
-        public Transform Find(string name) => children.FirstOrDefault(c => c.name == name);
-
-        public Transform root
-        {
-            get
-            {
-                Transform t = this;
-                while (t.parentTransform is not null)
-                {
-                    t = t.parentTransform;
-                }
-                return t;
-            }
-        }
-
+        public Transform root => parentTransform is null ? this : parentTransform.root;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
 
         public void Rotate(Vector3 axis, float angle) => rotation = rotation * Quaternion.AngleAxis(angle, axis);
-
         public void RotateAround(Vector3 axis, float angle) => rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            Vector3 dir = worldPosition - position;
-            if (dir.sqrMagnitude > 1e-10f)
-            {
-                rotation = Quaternion.LookRotation(dir);
-            }
-        }
-
-        public Vector3 TransformPoint(Vector3 p) => position + rotation * p;
-        public Vector3 InverseTransformPoint(Vector3 p) => Quaternion.Inverse(rotation) * (p - position);
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
@@ -460,19 +331,9 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.Out.WriteLine(message);
-        public static void LogWarning(object message) => Console.Out.WriteLine(message);
         public static void LogError(object message) => Console.Error.WriteLine(message);
 
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
         public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir)
         {
         }
 
@@ -486,10 +347,6 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
 
         public static void DrawSphere(Vector3 center, float radius)
-        {
-        }
-
-        public static void DrawWireSphere(Vector3 center, float radius)
         {
         }
 
@@ -517,15 +374,8 @@ namespace UnityEngine
                 return cached;
             }
             string file = Path.Combine(AppContext.BaseDirectory, "Resources", path);
-            Object loaded = null;
-            if (File.Exists(file + ".json"))
-            {
-                loaded = new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file + ".json") };
-            }
-            else if (File.Exists(file + ".txt"))
-            {
-                loaded = LoadPrefab(File.ReadAllLines(file + ".txt"));
-            }
+            Object loaded = File.Exists(file + ".json") ? new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file + ".json") }
+                : File.Exists(file + ".txt") ? LoadPrefab(File.ReadAllLines(file + ".txt")) : null;
             if (loaded is not null)
             {
                 cache[path] = loaded;
@@ -539,15 +389,10 @@ namespace UnityEngine
         {
             var nodes = new Dictionary<string, GameObject>();
             GameObject root = null;
-            foreach (string raw in lines)
+            foreach (string line in lines.Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith('#')))
             {
-                string line = raw.Trim();
-                if (line.Length == 0 || line.StartsWith('#'))
-                {
-                    continue;
-                }
                 int colon = line.IndexOf(':');
-                string[] head = (colon < 0 ? line : line.Substring(0, colon)).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                string[] head = Words(colon < 0 ? line : line.Substring(0, colon));
                 string path = head[0];
                 int slash = path.LastIndexOf('/');
                 var go = new GameObject(path.Substring(slash + 1), false);
@@ -568,41 +413,28 @@ namespace UnityEngine
                 {
                     go.transform.localPosition = new Vector3(Number(head[1]), Number(head[2]), Number(head[3]));
                 }
-                if (colon >= 0)
+                foreach (string token in colon < 0 ? Enumerable.Empty<string>() : Tokenize(line.Substring(colon + 1)))
                 {
-                    foreach (string token in Tokenize(line.Substring(colon + 1)))
-                    {
-                        int open = token.IndexOf('(');
-                        string typeName = open < 0 ? token : token.Substring(0, open);
-                        string[] args = open < 0
-                            ? Array.Empty<string>()
-                            : token.Substring(open + 1).TrimEnd(')').Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                        Type type = ResolveType(typeName);
-                        Component c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
-                        c.Configure(args);
-                    }
+                    int open = token.IndexOf('(');
+                    Type type = ResolveType(open < 0 ? token : token.Substring(0, open));
+                    Component c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
+                    c.Configure(open < 0 ? Array.Empty<string>() : Words(token.Substring(open + 1).TrimEnd(')')));
                 }
             }
             return root;
         }
 
+        private static string[] Words(string text) => text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+
         internal static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
         private static IEnumerable<string> Tokenize(string text)
         {
-            int depth = 0;
-            int start = -1;
+            int depth = 0, start = -1;
             for (int i = 0; i <= text.Length; i++)
             {
                 char ch = i < text.Length ? text[i] : ' ';
-                if (ch == '(')
-                {
-                    depth++;
-                }
-                else if (ch == ')')
-                {
-                    depth--;
-                }
+                depth += ch == '(' ? 1 : ch == ')' ? -1 : 0;
                 if (char.IsWhiteSpace(ch) && depth <= 0)
                 {
                     if (start >= 0)
@@ -625,8 +457,7 @@ namespace UnityEngine
                 return known;
             }
             Assembly own = typeof(Component).Assembly;
-            IEnumerable<Assembly> assemblies = new[] { own }.Concat(AppDomain.CurrentDomain.GetAssemblies().Where(a => a != own));
-            foreach (Assembly assembly in assemblies)
+            foreach (Assembly assembly in new[] { own }.Concat(AppDomain.CurrentDomain.GetAssemblies().Where(a => a != own)))
             {
                 Type[] all;
                 try
@@ -640,8 +471,7 @@ namespace UnityEngine
                 Type match = all.FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t));
                 if (match is not null)
                 {
-                    types[typeName] = match;
-                    return match;
+                    return types[typeName] = match;
                 }
             }
             throw new InvalidDataException("Unknown component type in prefab: " + typeName);
@@ -685,7 +515,12 @@ namespace UnityEngine
                     Call(b, "Update");
                 }
             }
-            FlushDestroy();
+            while (pendingDestroy.Count > 0)
+            {
+                Object obj = pendingDestroy[0];
+                pendingDestroy.RemoveAt(0);
+                DestroyNow(obj);
+            }
         }
 
         public static void Reset()
@@ -697,27 +532,13 @@ namespace UnityEngine
             }
             scene.Clear();
             pendingDestroy.Clear();
-            Physics.ClearIgnored();
-            Time.time = 0;
-            Time.deltaTime = 0;
+            Physics.ignored.Clear();
+            Time.time = Time.deltaTime = 0;
             Resources.ClearCache();
         }
 
-        private static bool Live(MonoBehaviour b)
-        {
-            return !b.destroyed && !b.destroyPending && !b.gameObject.destroyed && !b.gameObject.destroyPending
-                && b.gameObject.activeInHierarchy;
-        }
-
-        private static void FlushDestroy()
-        {
-            while (pendingDestroy.Count > 0)
-            {
-                Object obj = pendingDestroy[0];
-                pendingDestroy.RemoveAt(0);
-                DestroyNow(obj);
-            }
-        }
+        private static bool Live(MonoBehaviour b) => !b.destroyed && !b.destroyPending && !b.gameObject.destroyed && !b.gameObject.destroyPending
+            && b.gameObject.activeInHierarchy;
 
         internal static void DestroyNow(Object obj)
         {
@@ -728,21 +549,15 @@ namespace UnityEngine
             if (obj is GameObject go)
             {
                 GameObject[] all = go.Hierarchy().ToArray();
-                foreach (GameObject g in all)
+                foreach (MonoBehaviour b in all.SelectMany(g => g.components.OfType<MonoBehaviour>().ToArray()))
                 {
-                    foreach (MonoBehaviour b in g.components.OfType<MonoBehaviour>().ToArray())
-                    {
-                        Call(b, "OnDestroy");
-                    }
+                    Call(b, "OnDestroy");
                 }
                 go.transform.SetParent(null, true);
                 foreach (GameObject g in all)
                 {
                     g.destroyed = true;
-                    foreach (Component c in g.components)
-                    {
-                        c.destroyed = true;
-                    }
+                    g.components.ForEach(c => c.destroyed = true);
                     scene.Remove(g);
                 }
             }
@@ -763,24 +578,17 @@ namespace UnityEngine
 
         internal static void Call(MonoBehaviour target, string name, params object[] args)
         {
-            MethodInfo m = Find(target.GetType(), name, args.Select(a => a.GetType()).ToArray());
+            if (!methods.TryGetValue((target.GetType(), name), out MethodInfo m))
+            {
+                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+                Type[] parameters = args.Select(a => a.GetType()).ToArray();
+                for (Type t = target.GetType(); t is not null && m is null && t != typeof(MonoBehaviour); t = t.BaseType)
+                {
+                    m = t.GetMethod(name, flags, null, parameters, null);
+                }
+                methods[(target.GetType(), name)] = m;
+            }
             m?.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args, null);
-        }
-
-        private static MethodInfo Find(Type type, string name, Type[] parameters)
-        {
-            if (methods.TryGetValue((type, name), out MethodInfo cached))
-            {
-                return cached;
-            }
-            MethodInfo found = null;
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (Type t = type; t is not null && found is null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                found = t.GetMethod(name, flags, null, parameters, null);
-            }
-            methods[(type, name)] = found;
-            return found;
         }
     }
 }

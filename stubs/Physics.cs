@@ -10,14 +10,12 @@ namespace UnityEngine
     {
         None = 0,
         Sides = 1,
-        Above = 2,
         Below = 4,
     }
 
     public struct RaycastHit
     {
         public Vector3 point;
-        public Vector3 normal;
         public float distance;
         public Collider collider;
 
@@ -27,68 +25,56 @@ namespace UnityEngine
     public class ControllerColliderHit
     {
         public Collider collider { get; internal set; }
-        public CharacterController controller { get; internal set; }
-        public GameObject gameObject => collider?.gameObject;
-        public Transform transform => collider?.transform;
-        public Vector3 point { get; internal set; }
-        public Vector3 moveDirection { get; internal set; }
     }
 
     public static class Physics
     {
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
-        private static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
+        internal static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
+        internal static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
 
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
+        public static void IgnoreLayerCollision(int a, int b)
         {
-            if (ignore)
-            {
-                ignored.Add((a, b));
-                ignored.Add((b, a));
-            }
-            else
-            {
-                ignored.Remove((a, b));
-                ignored.Remove((b, a));
-            }
+            ignoredLayers.Add((a, b));
+            ignoredLayers.Add((b, a));
         }
 
-        public static bool GetIgnoreCollision(Collider a, Collider b) => ignored.Contains((a, b));
-
-        internal static void ClearIgnored() => ignored.Clear();
-
-        internal static List<Collider> Colliders(int layerMask)
+        public static void IgnoreCollision(Collider a, Collider b)
         {
-            return Engine.scene
-                .Where(g => !g.destroyed && g.activeInHierarchy && (layerMask & (1 << g.layer)) != 0)
-                .SelectMany(g => g.components.OfType<Collider>())
-                .Where(c => c.enabled && !c.isTrigger)
-                .ToList();
+            ignored.Add((a, b));
+            ignored.Add((b, a));
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -1)
+        internal static List<Collider> Colliders(int layerMask) => Engine.scene
+            .Where(g => !g.destroyed && g.activeInHierarchy && (layerMask & (1 << g.layer)) != 0)
+            .SelectMany(g => g.components.OfType<Collider>())
+            .Where(c => c.enabled)
+            .ToList();
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = -1)
         {
-            RaycastHit[] hits = Cast(origin, direction, maxDistance, layerMask, 0);
+            RaycastHit[] hits = RaycastAll(origin, direction, maxDistance, layerMask);
             hit = hits.FirstOrDefault();
             return hits.Length > 0;
         }
 
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -1)
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = -1)
         {
-            return Cast(origin, direction, maxDistance, layerMask, 0);
+            Vector3 dir = direction.normalized;
+            var hits = new List<RaycastHit>();
+            foreach (Collider c in dir.sqrMagnitude == 0 ? new List<Collider>() : Colliders(layerMask))
+            {
+                Bounds b = c.bounds;
+                if (b.Contains(origin) || !b.IntersectRay(origin, dir, out float distance) || distance > maxDistance)
+                {
+                    continue;
+                }
+                hits.Add(new RaycastHit { point = origin + dir * distance, distance = distance, collider = c });
+            }
+            return hits.OrderBy(h => h.distance).ToArray();
         }
 
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = -1)
-        {
-            return Raycast(start, end - start, out _, (end - start).magnitude, layerMask);
-        }
-
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -1)
-        {
-            RaycastHit[] hits = Cast(origin, direction, maxDistance, layerMask, radius);
-            hit = hits.FirstOrDefault();
-            return hits.Length > 0;
-        }
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = -1) => Raycast(start, end - start, out _, (end - start).magnitude, layerMask);
 
         public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = -1)
         {
@@ -110,63 +96,12 @@ namespace UnityEngine
             return false;
         }
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1)
-        {
-            return Colliders(layerMask).Where(c => c.bounds.SqrDistance(position) <= radius * radius).ToArray();
-        }
-
-        private static RaycastHit[] Cast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, float radius)
-        {
-            Vector3 dir = direction.normalized;
-            var hits = new List<RaycastHit>();
-            if (dir.sqrMagnitude == 0)
-            {
-                return hits.ToArray();
-            }
-            foreach (Collider c in Colliders(layerMask))
-            {
-                Bounds original = c.bounds;
-                Bounds b = original;
-                b.extents += new Vector3(radius, radius, radius);
-                if (b.Contains(origin) || !b.IntersectRay(origin, dir, out float distance) || distance > maxDistance)
-                {
-                    continue;
-                }
-                Vector3 p = origin + dir * distance;
-                hits.Add(new RaycastHit
-                {
-                    point = radius > 0 ? original.ClosestPoint(p) : p,
-                    normal = FaceNormal(b, p),
-                    distance = distance,
-                    collider = c,
-                });
-            }
-            return hits.OrderBy(h => h.distance).ToArray();
-        }
-
-        private static Vector3 FaceNormal(Bounds b, Vector3 p)
-        {
-            Vector3 rel = p - b.center;
-            int axis = 0;
-            float best = float.MaxValue;
-            for (int i = 0; i < 3; i++)
-            {
-                float gap = Math.Abs(Math.Abs(rel[i]) - b.extents[i]);
-                if (gap < best)
-                {
-                    best = gap;
-                    axis = i;
-                }
-            }
-            float s = rel[axis] >= 0 ? 1 : -1;
-            return axis == 0 ? new Vector3(s, 0, 0) : axis == 1 ? new Vector3(0, s, 0) : new Vector3(0, 0, s);
-        }
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) => Colliders(layerMask).Where(c => c.bounds.SqrDistance(position) <= radius * radius).ToArray();
     }
 
     public abstract class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
         public abstract Bounds bounds { get; }
 
         public Rigidbody attachedRigidbody
@@ -193,8 +128,7 @@ namespace UnityEngine
             var b = new Bounds(c, Vector3.zero);
             for (int i = 0; i < 8; i++)
             {
-                var corner = new Vector3((i & 1) != 0 ? h.x : -h.x, (i & 2) != 0 ? h.y : -h.y, (i & 4) != 0 ? h.z : -h.z);
-                b.Encapsulate(c + q * corner);
+                b.Encapsulate(c + q * new Vector3((i & 1) != 0 ? h.x : -h.x, (i & 2) != 0 ? h.y : -h.y, (i & 4) != 0 ? h.z : -h.z));
             }
             return b;
         }
@@ -202,10 +136,9 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
-        public override Bounds bounds => BoxBounds(transform, center, size);
+        public override Bounds bounds => BoxBounds(transform, Vector3.zero, size);
 
         internal override void Configure(string[] args)
         {
@@ -218,37 +151,17 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-
-        public override Bounds bounds => new Bounds(transform.position + transform.rotation * center, Vector3.one * (2 * radius));
-
-        internal override void Configure(string[] args)
-        {
-            if (args.Length >= 1)
-            {
-                radius = Resources.Number(args[0]);
-            }
-        }
+        public override Bounds bounds => new Bounds(transform.position, Vector3.one);
     }
 
     public class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; }
+        private Vector3 center;
+
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2;
-        public int direction { get; set; } = 1;
 
-        public override Bounds bounds
-        {
-            get
-            {
-                float d = 2 * radius;
-                float h = Math.Max(height, d);
-                Vector3 size = direction == 0 ? new Vector3(h, d, d) : direction == 2 ? new Vector3(d, d, h) : new Vector3(d, h, d);
-                return BoxBounds(transform, center, size);
-            }
-        }
+        public override Bounds bounds => BoxBounds(transform, center, new Vector3(2 * radius, Math.Max(height, 2 * radius), 2 * radius));
 
         internal override void Configure(string[] args)
         {
@@ -273,29 +186,20 @@ namespace UnityEngine
             transform.position += motion;
             Bounds own = bounds;
             Transform myRoot = transform.root;
-            Collider[] mine = GetComponents<Collider>();
+            Collider[] mine = gameObject.GetComponents<Collider>();
             CollisionFlags flags = CollisionFlags.None;
             foreach (Collider other in Physics.Colliders(-1))
             {
-                if (ReferenceEquals(other, this) || ReferenceEquals(other.transform.root, myRoot)
-                    || mine.Any(c => Physics.GetIgnoreCollision(c, other)))
-                {
-                    continue;
-                }
                 Bounds ob = other.bounds;
-                if (!ob.Intersects(own))
+                if (ReferenceEquals(other, this) || ReferenceEquals(other.transform.root, myRoot)
+                    || mine.Any(c => Physics.ignored.Contains((c, other))) || !ob.Intersects(own)
+                    || Physics.ignoredLayers.Contains((gameObject.layer, other.gameObject.layer)))
                 {
                     continue;
                 }
                 flags |= ob.max.y <= own.center.y ? CollisionFlags.Below : CollisionFlags.Sides;
-                var hit = new ControllerColliderHit
-                {
-                    collider = other,
-                    controller = this,
-                    point = ob.ClosestPoint(own.center),
-                    moveDirection = motion.normalized,
-                };
-                foreach (MonoBehaviour b in GetComponents<MonoBehaviour>())
+                var hit = new ControllerColliderHit { collider = other };
+                foreach (MonoBehaviour b in gameObject.GetComponents<MonoBehaviour>())
                 {
                     if (b.enabled && !b.destroyed)
                     {
@@ -314,7 +218,5 @@ namespace UnityEngine
         public float angularDrag { get; set; } = 0.05f;
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
     }
 }

@@ -25,23 +25,12 @@ namespace UnityEngine
         private Material ownMaterial;
 
         public bool enabled { get; set; } = true;
-
-        public Material material
-        {
-            get => ownMaterial ??= new Material();
-            set => ownMaterial = value;
-        }
-
-        public Material sharedMaterial
-        {
-            get => material;
-            set => material = value;
-        }
+        public Material material => ownMaterial ??= new Material();
 
         internal override Component CloneComponent()
         {
             var copy = (Renderer)base.CloneComponent();
-            copy.ownMaterial = ownMaterial is null ? null : (Material)ownMaterial.CloneObject();
+            copy.ownMaterial = (Material)ownMaterial?.CloneObject();
             return copy;
         }
     }
@@ -55,8 +44,6 @@ namespace UnityEngine
         private Vector3[] positions = new Vector3[2];
 
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
-
-        public Vector3 GetPosition(int index) => positions[index];
 
         internal override Component CloneComponent()
         {
@@ -79,30 +66,12 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        private readonly int hash;
-
-        internal AnimatorStateInfo(int hash)
-        {
-            this.hash = hash;
-        }
-
-        public int nameHash => hash;
-        public int fullPathHash => hash;
-
-        public bool IsName(string name) => Animator.StringToHash(name) == hash;
+        public int nameHash { get; internal set; }
     }
 
     public struct AnimatorTransitionInfo
     {
-        private readonly int hash;
-
-        internal AnimatorTransitionInfo(int hash)
-        {
-            this.hash = hash;
-        }
-
-        public int userNameHash => hash;
-        public int nameHash => hash;
+        public int userNameHash { get; internal set; }
     }
 
     public class Animator : Behaviour
@@ -127,22 +96,15 @@ namespace UnityEngine
         public void SetInteger(string name, int value) => ints[name] = value;
         public int GetInteger(string name) => ints.TryGetValue(name, out int v) ? v : 0;
         public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0;
         public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
-        public void SetTrigger(string name) => bools[name] = true;
         public void SetLayerWeight(int layer, float weight) => layerWeights[layer] = weight;
         public float GetLayerWeight(int layer) => layerWeights.TryGetValue(layer, out float w) ? w : layer == 0 ? 1 : 0;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)
         {
-            if (states.Count == 0)
-            {
-                return new AnimatorStateInfo(0);
-            }
             int state = GetInteger("state");
-            KeyValuePair<string, int> current = states.FirstOrDefault(s => s.Value == state);
-            return new AnimatorStateInfo(StringToHash(current.Key ?? states[0].Key));
+            string current = states.FirstOrDefault(s => s.Value == state).Key ?? states.FirstOrDefault().Key;
+            return new AnimatorStateInfo { nameHash = current is null ? 0 : StringToHash(current) };
         }
 
         public bool IsInTransition(int layer) => transitions.Any(t => GetInteger(t) != 0);
@@ -150,7 +112,7 @@ namespace UnityEngine
         public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layer)
         {
             string active = transitions.FirstOrDefault(t => GetInteger(t) != 0);
-            return active is null ? default : new AnimatorTransitionInfo(StringToHash(active));
+            return new AnimatorTransitionInfo { userNameHash = active is null ? 0 : StringToHash(active) };
         }
 
         internal override void Configure(string[] args)

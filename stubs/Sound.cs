@@ -1,4 +1,4 @@
-// Stand-in for the sound library: only the members the game calls; it plays nothing and logs what was played.
+// Stand-in for the sound library: only the members the game calls; it plays nothing and logs what was played and stopped.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -16,7 +16,6 @@ namespace Glu.SoundManager
         void Play();
         void Stop();
         Vector3 position { get; set; }
-        bool isPlaying { get; }
     }
 
     public class SoundManager
@@ -31,19 +30,9 @@ namespace Glu.SoundManager
 
         public ISoundEffect GetEffect(string name) => string.IsNullOrEmpty(name) ? null : new SoundEffect(this, name);
 
-        private sealed class SoundEffect : ISoundEffect
+        private sealed class SoundEffect(SoundManager manager, string name) : ISoundEffect
         {
-            private readonly SoundManager manager;
-            private readonly string name;
-
-            public SoundEffect(SoundManager manager, string name)
-            {
-                this.manager = manager;
-                this.name = name;
-            }
-
             public ISoundEffectInstance SpawnInstance() => new SoundEffectInstance(manager, name);
-
             public void Play(Vector3 position) => manager.played.Add(name + "@" + position);
 
             public void Dispose()
@@ -51,29 +40,15 @@ namespace Glu.SoundManager
             }
         }
 
-        private sealed class SoundEffectInstance : ISoundEffectInstance
+        private sealed class SoundEffectInstance(SoundManager manager, string name) : ISoundEffectInstance
         {
-            private readonly SoundManager manager;
-            private readonly string name;
-
-            public SoundEffectInstance(SoundManager manager, string name)
-            {
-                this.manager = manager;
-                this.name = name;
-            }
-
             public Vector3 position { get; set; }
-            public bool isPlaying { get; private set; }
+            public void Play() => manager.played.Add(name);
+            public void Stop() => manager.played.Add(name + " stopped");
 
-            public void Play()
+            public void Dispose()
             {
-                isPlaying = true;
-                manager.played.Add(name);
             }
-
-            public void Stop() => isPlaying = false;
-
-            public void Dispose() => Stop();
         }
     }
 }
