@@ -363,13 +363,13 @@ public class Character
 
     /// <summary>
     /// Spreads the volley's raw damage over the weapons; expected is the damage the whole attack
-    /// cycle may deal, which no volley exceeds.
+    /// cycle may deal, which no volley exceeds. A weapon keeps the first plan of its volley.
     /// </summary>
     protected void PlanShooting(float expected, float raw, params Weapon[] weapons)
     {
         foreach (var weapon in weapons)
         {
-            weapon.plannedDamage = Mathf.Min(raw, expected) / weapons.Length;
+            weapon.Plan(Mathf.Min(raw, expected) / weapons.Length);
         }
     }
 

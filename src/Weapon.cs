@@ -3,8 +3,8 @@ using UnityEngine;
 /// <summary>
 /// A gun on a character: fires at its data's rate while its owner is actually shooting, from the
 /// owner's muzzle toward where the owner shoots, and deals the damage planned for the volley to
-/// what each shot meets. The plan is taken, and spent from the owner's plannedDamage, as the
-/// volley starts. A weapon with a Launcher fires the launcher's rockets instead.
+/// what each shot meets. A volley's first plan holds until it ends, and is spent from the owner's
+/// plannedDamage when it is made. A weapon with a Launcher fires the launcher's rockets instead.
 /// </summary>
 public class Weapon : MonoBehaviour
 {
@@ -17,9 +17,20 @@ public class Weapon : MonoBehaviour
     private float _nextShot;
     private int _barrel;
 
+    private bool _planned;
+
     public void SetOwner(IShooter owner)
     {
         _owner = owner;
+    }
+
+    public void Plan(float damage)
+    {
+        if (_planned) return;
+        _planned = true;
+        plannedDamage = _volleyDamage = damage;
+        var shooter = _owner as Character;
+        if (shooter != null) shooter.plannedDamage -= damage;
     }
 
     public bool IsShooting()
@@ -31,15 +42,14 @@ public class Weapon : MonoBehaviour
     {
         if (_owner == null || !_owner.IsActuallyShooting(this))
         {
+            if (_shooting) _planned = false;
             _shooting = false;
             return;
         }
         if (!_shooting)
         {
             _shooting = true;
-            _volleyDamage = plannedDamage;
-            var shooter = _owner as Character;
-            if (shooter != null) shooter.plannedDamage -= plannedDamage;
+            if (!_planned) _volleyDamage = 0;
             _nextShot = Time.time;
         }
         for (; _nextShot <= Time.time; _nextShot += 1 / data.rate)
