@@ -54,8 +54,9 @@ public class Hive
         {
             Main.Instance.Events.StageCompleted(_stage++);
         }
-        foreach (var info in _waiting.Where(e => e.stage == _stage && !(e.spawn is DroneSpawn && _takenSpawns.Contains((DroneSpawn)e.spawn))).ToList())
+        foreach (var info in _waiting.Where(e => e.stage == _stage).ToList())
         {
+            if (info.spawn is DroneSpawn && _takenSpawns.Contains((DroneSpawn)info.spawn)) continue;
             _waiting.Remove(info);
             Spawn(info, info.spawn != null ? info.spawn.transform : info.firstPen.transform);
         }

@@ -24,6 +24,8 @@ public class Scene : MonoBehaviour
     void Awake()
     {
         Mission = GetComponent<Mission>();
+        // Debris does not collide with the characters, as the engine's layer settings would have it.
+        Physics.IgnoreLayerCollision(0, Const.LayerRagdoll);
         _covers = FindObjectsOfType<Cover>().ToList();
         Singleton<MissionManager>.Instance.CurrentSceneInfo = this;
         Singleton<MissionManager>.Instance.CurrentMission = Mission;

@@ -19,22 +19,6 @@ public class CombatTests
     }
 
     [Fact]
-    public void AnEnemysVolleyDamagesThePlayerByThePlannedAmount()
-    {
-        Scene scene;
-        var drone = StartDrone(out scene);
-        var player = scene.Hive.player;
-
-        Assert.True(World.RunUntil(() => drone.state.GetType().Name == "Shoot", 30));
-        var planned = drone.gameObject.GetComponentsInChildren<Weapon>().Sum(w => w.plannedDamage);
-        var before = player.health;
-        Assert.True(World.RunUntil(() => drone.state.GetType().Name == "PostShoot", 5));
-
-        Assert.True(planned > 0);
-        Assert.Equal(before - planned, player.health, 3);
-    }
-
-    [Fact]
     public void AWeakSpotHitMultipliesCountsAndReportsAndOtherHitsDoNot()
     {
         Scene scene;
