@@ -13,11 +13,6 @@ public class ChickenTests
         return scene.Hive.characters.OfType<Chicken>().Single();
     }
 
-    private static string State(Character character)
-    {
-        return character.state.GetType().Name;
-    }
-
     private static bool LampsOn(Chicken chicken)
     {
         return Util.FindCustomChildren(chicken.gameObject, o => o.name == "LampGlowPos").All(o => o.activeSelf);
@@ -30,15 +25,15 @@ public class ChickenTests
         var chicken = StartChicken(out scene, 1, 0, 0, 300, 300, 80);
         var player = scene.Hive.player;
 
-        Assert.Equal("Sleeping", State(chicken));
+        Assert.Equal("Sleeping", World.State(chicken));
         Assert.False(LampsOn(chicken));
-        Assert.True(World.RunUntil(() => State(chicken) == "WakingUp", 1.1f));
-        Assert.True(World.RunUntil(() => State(chicken) == "Walking", 3.5f));
+        Assert.True(World.RunUntil(() => World.State(chicken) == "WakingUp", 1.1f));
+        Assert.True(World.RunUntil(() => World.State(chicken) == "Walking", 3.5f));
         Assert.True(LampsOn(chicken));
-        Assert.True(World.RunUntil(() => State(chicken) == "Waiting", 10));
+        Assert.True(World.RunUntil(() => World.State(chicken) == "Waiting", 10));
         Assert.True(Vector3.Distance(chicken.transform.position, new Vector3(-5, 0, 24)) <= 2);
         Assert.True(World.RunUntil(() => chicken.IsShootingWithMachinegun(), 10));
-        Assert.True(World.RunUntil(() => State(chicken) == "PostShoot", 5));
+        Assert.True(World.RunUntil(() => World.State(chicken) == "PostShoot", 5));
         Assert.True(player.health < 1000);
     }
 

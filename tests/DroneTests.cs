@@ -17,11 +17,6 @@ public class DroneTests
         return ((IEnumerable)Field(drone, "places")).Cast<object>().Select(p => (Vector3)Field(p, "place")).ToList();
     }
 
-    private static string State(Character character)
-    {
-        return character.state.GetType().Name;
-    }
-
     [Fact]
     public void TheDroneFliesItsWaypointHoversAtItsPlacesAndItsVolleyDamagesThePlayerAsPlanned()
     {
@@ -32,12 +27,12 @@ public class DroneTests
         var player = scene.Hive.player;
 
         Assert.True(World.RunUntil(() => Vector3.Distance(drone.transform.position, new Vector3(-8, 5, 24)) < 0.1f, 10));
-        Assert.True(World.RunUntil(() => State(drone) == "Waiting", 10));
+        Assert.True(World.RunUntil(() => World.State(drone) == "Waiting", 10));
         Assert.Contains(Program.RageDroneSpawn.GetAllDronePlacesCopy(), p => Vector3.Distance(p.transform.position, drone.transform.position) < 0.1f);
-        Assert.True(World.RunUntil(() => State(drone) == "Shoot", 30));
+        Assert.True(World.RunUntil(() => World.State(drone) == "Shoot", 30));
         var planned = drone.gameObject.GetComponentsInChildren<Weapon>().Sum(w => w.plannedDamage);
         var before = player.health;
-        Assert.True(World.RunUntil(() => State(drone) == "PostShoot", 5));
+        Assert.True(World.RunUntil(() => World.State(drone) == "PostShoot", 5));
 
         Assert.True(planned > 0);
         Assert.Equal(before - planned, player.health, 3);
@@ -75,7 +70,7 @@ public class DroneTests
             new Hive.EnemyInfo { enemy = "Drone", spawn = Program.FriendSpawn, friend = true });
         var friend = scene.Hive.characters.OfType<Drone>().Single(d => d.IsFriend());
 
-        Assert.True(World.RunUntil(() => State(friend) == "Shoot", 10));
+        Assert.True(World.RunUntil(() => World.State(friend) == "Shoot", 10));
         var targets = (List<Character>)Field(friend, "enemies");
         Assert.IsType<Drone>(targets[0]);
         Assert.IsType<Chicken>(targets[1]);
@@ -96,16 +91,16 @@ public class DroneTests
         drone.data.mods["dodge"] = new[] { 100f };
 
         drone.Damage(new DamageInfo { damage = 1 });
-        Assert.Equal("MovingToPlace", State(drone));
+        Assert.Equal("MovingToPlace", World.State(drone));
 
-        Assert.True(World.RunUntil(() => State(drone) == "PreShoot", 30));
+        Assert.True(World.RunUntil(() => World.State(drone) == "PreShoot", 30));
         drone.Damage(new DamageInfo { damage = 1 });
-        Assert.Equal("Waiting", State(drone));
+        Assert.Equal("Waiting", World.State(drone));
 
-        Assert.True(World.RunUntil(() => State(drone) == "MovingToPlace", 30));
+        Assert.True(World.RunUntil(() => World.State(drone) == "MovingToPlace", 30));
         drone.data.mods["superdodge"] = new[] { 100f };
         drone.Damage(new DamageInfo { damage = 1 });
-        Assert.Equal("Waiting", State(drone));
+        Assert.Equal("Waiting", World.State(drone));
     }
 
     [Fact]

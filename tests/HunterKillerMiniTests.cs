@@ -11,11 +11,6 @@ public class HunterKillerMiniTests
         return scene.Hive.characters.OfType<HunterKillerMini>().Single();
     }
 
-    private static string State(Character character)
-    {
-        return character.state.GetType().Name;
-    }
-
     private static bool InPen(Character character, HdPen pen)
     {
         var offset = character.transform.position - pen.transform.position;
@@ -29,16 +24,16 @@ public class HunterKillerMiniTests
         var hunter = StartHunter(out scene);
 
         Assert.False(Program.PenLeft.HasRoom());
-        Assert.True(World.RunUntil(() => State(hunter) == "Waiting", 5));
+        Assert.True(World.RunUntil(() => World.State(hunter) == "Waiting", 5));
         Assert.True(InPen(hunter, Program.PenLeft));
-        Assert.True(World.RunUntil(() => State(hunter) == "MovingToCover", 1));
+        Assert.True(World.RunUntil(() => World.State(hunter) == "MovingToCover", 1));
         Assert.False(Program.PenRight.HasRoom());
         Assert.True(Program.PenLeft.HasRoom());
-        Assert.True(World.RunUntil(() => State(hunter) == "Waiting", 10));
+        Assert.True(World.RunUntil(() => World.State(hunter) == "Waiting", 10));
         Assert.True(InPen(hunter, Program.PenRight));
 
         scene.WarStateEnabled = true;
-        Assert.True(World.RunUntil(() => State(hunter) == "PostShoot", 15));
+        Assert.True(World.RunUntil(() => World.State(hunter) == "PostShoot", 15));
         Assert.True(scene.Hive.player.health < 1000);
     }
 
@@ -49,14 +44,14 @@ public class HunterKillerMiniTests
         var hunter = StartHunter(out scene);
         scene.WarStateEnabled = true;
 
-        Assert.True(World.RunUntil(() => State(hunter) == "Waiting", 5));
+        Assert.True(World.RunUntil(() => World.State(hunter) == "Waiting", 5));
         Engine.Frame(World.Step);
-        Assert.Equal("PreShoot", State(hunter));
+        Assert.Equal("PreShoot", World.State(hunter));
 
         Program.PenLeft.IsPatrol = true;
-        Assert.True(World.RunUntil(() => State(hunter) == "Waiting" && hunter.state.duration > 0, 15));
-        Assert.True(World.RunUntil(() => State(hunter) != "Waiting", 5));
-        Assert.Equal("MovingToCover", State(hunter));
+        Assert.True(World.RunUntil(() => World.State(hunter) == "Waiting" && hunter.state.duration > 0, 15));
+        Assert.True(World.RunUntil(() => World.State(hunter) != "Waiting", 5));
+        Assert.Equal("MovingToCover", World.State(hunter));
     }
 
     [Fact]
@@ -67,7 +62,7 @@ public class HunterKillerMiniTests
         var moving = hunter.state;
 
         hunter.Damage(new DamageInfo { damage = 1, stunned = true, stunTime = 2 });
-        Assert.Equal("Stunned", State(hunter));
+        Assert.Equal("Stunned", World.State(hunter));
         hunter.Damage(new DamageInfo { damage = 1, stunned = true, stunTime = 1 });
         Assert.Equal(3, hunter.state.duration);
 

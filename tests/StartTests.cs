@@ -13,7 +13,7 @@ public class StartTests
 
         var chicken = scene.Hive.characters.OfType<Chicken>().Single();
         Assert.Equal(Program.ChickenSpawn.transform.position, chicken.transform.position);
-        Assert.Equal("Sleeping", chicken.state.GetType().Name);
+        Assert.Equal("Sleeping", World.State(chicken));
         Assert.Same(scene.Hive.player, Hive.GetTarget(chicken));
     }
 

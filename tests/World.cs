@@ -41,4 +41,12 @@ public static class World
         }
         return done();
     }
+
+    /// <summary>
+    /// The name of the character's current state, which may be a class's own nested state.
+    /// </summary>
+    public static string State(Character character)
+    {
+        return character.state.GetType().Name;
+    }
 }
