@@ -163,7 +163,6 @@ public class Character
     public float mTargetOverrridePercentage;
     public readonly Dictionary<LensFlare, float> flares = new Dictionary<LensFlare, float>();
 
-    protected readonly LODObject _characterPoolObject;
     protected CapsuleCollider _capsuleCollider;
     protected Collider _headCollider;
     protected CharacterController _controller;
@@ -185,7 +184,6 @@ public class Character
     {
         this.gameObject = gameObject;
         transform = gameObject.transform;
-        _characterPoolObject = characterPoolObject;
         characterPoolObject.character = this;
         _animator = gameObject.GetComponentInChildren<Animator>();
         if (_animator != null) _animatorHelper = new AnimatorHelper(_animator);
