@@ -189,13 +189,11 @@ public class Drone : Character, IShooter
     protected virtual Place CalculatePlaces()
     {
         var covers = Singleton<MissionManager>.Instance.CurrentSceneInfo.GetCovers(IsEnemy() ? Mission.CoverFilter.Enemy : Mission.CoverFilter.Player)
-            .Where(c => c is EnemyCover)
             .Select(c => c.inside.position + (!IsFriend() ? Vector3.zero : 4.0F * Scene.Mission.FightingDir())).ToList();
         var range = IsEnemy() ? 5.0F : 3.0F;
         var tooCloseRange = IsEnemy() ? 2.0F : 1.5F;
         // Candidate spots are generated until there are 80, spread around shuffled covers and
-        // lifted 2.5 to 4.5 units (2 to 2.5 for friends). If no cover matches the filter this loop
-        // never ends.
+        // lifted 2.5 to 4.5 units (2 to 2.5 for friends).
         while (places.Count() < 80)
         {
             covers.Shuffle();

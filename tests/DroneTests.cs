@@ -61,6 +61,29 @@ public class DroneTests
     }
 
     [Fact]
+    public void AFriendWithoutSpawnPlacesHoversInFrontOfThePlayersCoverAndShoots()
+    {
+        World.Level();
+        var scene = World.Start(
+            new Hive.EnemyInfo { enemy = "RageDrone", spawn = Program.RageDroneSpawn },
+            new Hive.EnemyInfo { enemy = "Drone", spawn = Program.CoverDroneSpawn, friend = true });
+        var friend = scene.Hive.characters.OfType<Drone>().Single(d => d.IsFriend());
+        var places = Places(friend);
+
+        Assert.NotEmpty(places);
+        Assert.All(places, p =>
+        {
+            Assert.InRange(p.y, 2f, 2.5f);
+            Assert.InRange(p.z, 1f, 7f);
+        });
+        Assert.True(World.RunUntil(() => World.State(friend) == "Shoot", 30));
+        var enemy = scene.Enemies.Single();
+        Assert.Same(enemy, ((List<Character>)Field(friend, "enemies"))[0]);
+        var before = enemy.health;
+        Assert.True(World.RunUntil(() => enemy.health < before, 5));
+    }
+
+    [Fact]
     public void AFriendTargetsRegularEnemiesBeforeBossesAndFliesAwayWhenNoneIsLeft()
     {
         World.Level();
