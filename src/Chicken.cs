@@ -292,7 +292,7 @@ public class Chicken : Character, IShooter {
       }
     }
     else if (state is Waiting && state.duration == 0 && Mathf.Abs(angle) < 40) {
-      if (!(states.xhistory.FirstOrDefault() is Walking) &&
+      if (!(states.xhistory.FirstOrDefault() is Walking) && places.Any(p => p != place) &&
           Util.Chance(data.recoverChance)) {
         states.Plan(new Walking(Util.RandomFrom(places.Where(p => p != place))));
       }

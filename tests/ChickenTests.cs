@@ -38,6 +38,18 @@ public class ChickenTests
     }
 
     [Fact]
+    public void WithOnePlaceItShootsAgainInsteadOfWalkingToAnother()
+    {
+        World.Level();
+        Object.FindObjectsOfType<ChickenPlace>().Single(p => p.name == "ChickenPlaceRight").gameObject.SetActive(false);
+        var chicken = World.Start(new Hive.EnemyInfo { enemy = "Chicken", spawn = Program.ChickenSpawn }).Hive.characters.OfType<Chicken>().Single();
+        chicken.data.recoverChance = 100;
+
+        Assert.True(World.RunUntil(() => chicken.states.xhistory.Count(s => s.GetType().Name == "Shoot") == 2, 40));
+        Assert.Single(chicken.states.xhistory, s => s.GetType().Name == "Walking");
+    }
+
+    [Fact]
     public void TheWeaponIsPickedByTheWeightsAndAZeroWeightNever()
     {
         Scene scene;
